@@ -13,7 +13,7 @@ namespace FarSightSpyglass
     [BepInPlugin(PluginGUID, PluginName, PluginVersion)]
     [BepInDependency(Jotunn.Main.ModGuid)]
     [NetworkCompatibility(CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness.Minor)]
-    public class FarSightSpyglassMod : BaseUnityPlugin
+    public partial class FarSightSpyglassMod : BaseUnityPlugin
     {
         public const string PluginGUID = "com.norlafen.farsightspyglass";
         public const string PluginName = "Far Sight Spyglass";
@@ -34,6 +34,7 @@ namespace FarSightSpyglass
 
         private void Awake()
         {
+            LastSeenVersion = Config.Bind("Hidden", "LastSeenVersion", "", "Tracks the last version the changelog was shown for.");
             // This applies the HarmonyPatch attributes found on this class, which means
             // UseItemPatch.
             Harmony.CreateAndPatchAll(typeof(FarSightSpyglassMod));
@@ -55,6 +56,7 @@ namespace FarSightSpyglass
                 {
                     IsSpyglassToggled = !IsSpyglassToggled;
                     player.Message(MessageHud.MessageType.Center, IsSpyglassToggled ? "Far Sight: ON" : "Far Sight: OFF");
+                    UpdateToggleTextUI();
                 }
                 // Returning false skips the game's own UseItem for this item, so it is never put
                 // in hand; this also applies when a non-local humanoid uses it.
