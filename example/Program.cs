@@ -22,9 +22,9 @@ Console.WriteLine($"Loaded {info.Name} {info.Version} ({info.GUID}), config {plu
 
 PrefabManager.InvokeOnVanillaPrefabsAvailable();
 GUIManager.InvokeOnCustomGUIAvailable();
-var spyglass = ItemManager.Instance.Items[0];
-var shared = spyglass.ItemDrop.m_itemData.m_shared;
-var recipe = ItemManager.Instance.Recipes[0].Recipe;
+Jotunn.Entities.CustomItem spyglass = ItemManager.Instance.Items[0];
+ItemDrop.ItemData.SharedData shared = spyglass.ItemDrop.m_itemData.m_shared;
+Jotunn.Configs.RecipeConfig recipe = ItemManager.Instance.Recipes[0].Recipe;
 Console.WriteLine($"Item {spyglass.ItemPrefab.name}: \"{Localization.instance.Localize(shared.m_name)}\" - {Localization.instance.Localize(shared.m_description)}");
 Console.WriteLine($"  {shared.m_itemType}, stack {shared.m_maxStackSize}, equip effect {(shared.m_equipStatusEffect == null ? "none" : "set")}, icon {shared.m_icons[0].name}");
 Console.WriteLine($"  recipe: {string.Join(", ", recipe.Requirements.ConvertAll(r => $"{r.Amount} {r.Item}"))}, station '{recipe.CraftingStation}'");
@@ -74,6 +74,21 @@ if (changelog != null && changelog.gameObject.activeSelf)
     changelog.Find("Close").GetComponent<Button>().onClick.Invoke();
     Console.WriteLine($"Changelog closed: {(changelog.gameObject.activeSelf ? "still shown" : "hidden")}");
 }
+
+PrefabManager.InvokeOnVanillaPrefabsAvailable();
+Console.WriteLine($"Vanilla prefabs again: {ItemManager.Instance.Items.Count} item, {ItemManager.Instance.Recipes.Count} recipe");
+player.OnSpawned();
+Console.WriteLine($"Spawned again: changelog {(changelog != null && changelog.gameObject.activeSelf ? "shown" : "not shown")}");
+Humanoid other = new GameObject("Other").AddComponent<Humanoid>();
+other.UseItem(new Inventory(), player.GetInventory().GetAllItems()[0], false);
+Console.WriteLine($"Another humanoid used the spyglass: Far Sight {(FarSightSpyglassMod.IsSpyglassToggled ? "still on" : "off")}, in its hand: {(other.m_rightItem == null ? "nothing" : "the spyglass")}");
+Hud second = new GameObject("Hud").AddComponent<Hud>();
+Console.WriteLine($"A second HUD woke: {second.m_rootObject.transform.childCount} new buttons");
+UnityEngine.Object.Destroy(hud.gameObject);
+Hud next = new GameObject("Hud").AddComponent<Hud>();
+Console.WriteLine($"After the first HUD was destroyed, a new HUD woke: {Plain(next.m_rootObject.transform.Find("SpyglassToggleButton").GetComponent<Text>().text)}");
+body.transform.position = new Vector3(0f, 0f, 200f);
+Frame("The boar 200 units away");
 
 void Frame(string title)
 {

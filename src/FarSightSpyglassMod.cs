@@ -35,8 +35,8 @@ namespace FarSightSpyglass
         private void Awake()
         {
             LastSeenVersion = Config.Bind("Hidden", "LastSeenVersion", "", "Tracks the last version the changelog was shown for.");
-            // This applies the HarmonyPatch attributes found on this class, which means
-            // UseItemPatch.
+            // All Harmony patches in this class are applied here, including the HUD and spawn
+            // postfixes.
             Harmony.CreateAndPatchAll(typeof(FarSightSpyglassMod));
 
             PrefabManager.OnVanillaPrefabsAvailable += AddSpyglassItem;
