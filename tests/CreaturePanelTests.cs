@@ -73,7 +73,7 @@ namespace FarSightSpyglass.Tests
         public void Levels_health_and_empty_details_are_shown_within_bounds()
         {
             Character creature = Creature<Character>(20f, 1, 250f, 200f);
-            Assert.DoesNotContain("★", Shown("TopText"));
+            Assert.DoesNotContain("#FFFF00", Shown("TopText"));
             Assert.Equal(1f, Fill());
             Assert.Equal("200 / 200", Shown("HealthBarText"));
             Assert.Null(Shown("BottomText"));
