@@ -82,6 +82,8 @@ Console.WriteLine($"Spawned again: changelog {(changelog != null && changelog.ga
 Humanoid other = new GameObject("Other").AddComponent<Humanoid>();
 other.UseItem(new Inventory(), player.GetInventory().GetAllItems()[0], false);
 Console.WriteLine($"Another humanoid used the spyglass: Far Sight {(FarSightSpyglassMod.IsSpyglassToggled ? "still on" : "off")}, in its hand: {(other.m_rightItem == null ? "nothing" : "the spyglass")}");
+player.UseItem(player.GetInventory(), new Inventory().AddItem(PrefabManager.Instance.GetPrefab("Wishbone")), true);
+Console.WriteLine($"Wishbone used: in hand: {player.m_rightItem?.m_dropPrefab.name ?? "nothing"}");
 Hud second = new GameObject("Hud").AddComponent<Hud>();
 Console.WriteLine($"A second HUD woke: {second.m_rootObject.transform.childCount} new buttons");
 UnityEngine.Object.Destroy(hud.gameObject);
