@@ -40,7 +40,7 @@ Player player = new GameObject("Player").AddComponent<Player>();
 Player.m_localPlayer = player;
 player.OnSpawned();
 Transform changelog = GUIManager.CustomGUIFront.transform.Find("SpyglassChangelogPanel");
-Console.WriteLine(changelog != null && changelog.gameObject.activeSelf
+Console.WriteLine(NoteShown()
     ? $"Changelog shown: {changelog.Find("Title").GetComponent<Text>().text}"
     : "Changelog not shown: this version's note was seen on an earlier start");
 player.GetInventory().AddItem(spyglass.ItemPrefab);
@@ -69,7 +69,7 @@ Frame("Far Sight off");
 player.UseItem(player.GetInventory(), player.GetInventory().GetAllItems()[0], true);
 Console.WriteLine($"Spyglass used: centre: {MessageHud.instance.m_centerText}; HUD: {Plain(toggle.GetComponent<Text>().text)}; in hand: {(player.m_rightItem == null ? "nothing" : "the spyglass")}");
 Frame("Far Sight on again");
-if (changelog != null && changelog.gameObject.activeSelf)
+if (NoteShown())
 {
     changelog.Find("Close").GetComponent<Button>().onClick.Invoke();
     Console.WriteLine($"Changelog closed: {(changelog.gameObject.activeSelf ? "still shown" : "hidden")}");
@@ -78,7 +78,7 @@ if (changelog != null && changelog.gameObject.activeSelf)
 PrefabManager.InvokeOnVanillaPrefabsAvailable();
 Console.WriteLine($"Vanilla prefabs again: {ItemManager.Instance.Items.Count} item, {ItemManager.Instance.Recipes.Count} recipe");
 player.OnSpawned();
-Console.WriteLine($"Spawned again: changelog {(changelog != null && changelog.gameObject.activeSelf ? "shown" : "not shown")}");
+Console.WriteLine($"Spawned again: changelog {(NoteShown() ? "shown" : "not shown")}");
 Humanoid other = new GameObject("Other").AddComponent<Humanoid>();
 other.UseItem(new Inventory(), player.GetInventory().GetAllItems()[0], false);
 Console.WriteLine($"Another humanoid used the spyglass: Far Sight {(FarSightSpyglassMod.IsSpyglassToggled ? "still on" : "off")}, in its hand: {(other.m_rightItem == null ? "nothing" : "the spyglass")}");
@@ -91,6 +91,8 @@ Hud next = new GameObject("Hud").AddComponent<Hud>();
 Console.WriteLine($"After the first HUD was destroyed, a new HUD woke: {Plain(next.m_rootObject.transform.Find("SpyglassToggleButton").GetComponent<Text>().text)}");
 body.transform.position = new Vector3(0f, 0f, 200f);
 Frame("The boar 200 units away");
+
+bool NoteShown() => changelog != null && changelog.gameObject.activeSelf;
 
 void Frame(string title)
 {
