@@ -98,12 +98,12 @@ namespace FarSightSpyglass
             spyglassItem.ItemDrop.m_itemData.m_shared.m_maxStackSize = 1;
 
             // Use the Dvergr extractor's icon
-            GameObject wishboneClone = PrefabManager.Instance.GetPrefab("DvergrExtractor");
-            if (wishboneClone != null)
+            GameObject extractorPrefab = PrefabManager.Instance.GetPrefab("DvergrExtractor");
+            if (extractorPrefab != null)
             {
                 // This needs the prefab to carry an ItemDrop with at least one icon. If the prefab
                 // is not found, the clone keeps its own icons.
-                Sprite icon = wishboneClone.GetComponent<ItemDrop>().m_itemData.m_shared.m_icons[0];
+                Sprite icon = extractorPrefab.GetComponent<ItemDrop>().m_itemData.m_shared.m_icons[0];
                 spyglassItem.ItemDrop.m_itemData.m_shared.m_icons = new Sprite[] { icon };
             }
 
